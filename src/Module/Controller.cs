@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using Lorvalor.Client.Configuration.Types.Log;
 using Lorvalor.Client.Configuration.Types.Settings;
-using Lorvalor.Client.Cef.Attributes;
 using Lorvalor.Client.Common.Attributes;
 using Lorvalor.Client.Common.Attributes.Enums;
-using Lorvalor.Client.Common.Shared.Tools;
 using Lorvalor.Client.Common.Shared.Ui;
 using Lorvalor.Client.DraraVex;
 using Lorvalor.Client.DraraVex.Cef;
@@ -205,6 +203,7 @@ namespace Lorvalor.Client.Module
             LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Debug, "Controller.ShowBrowser()");
             try
             {
+                Browser.SetBackupHomepage(homepageAddress);
                 Browser.ShowBrowser();
                 Browser.Reset();
             }
@@ -358,6 +357,7 @@ namespace Lorvalor.Client.Module
 
         internal void SetHomepage(string homepage)
         {
+            _homepageAddress = homepage;
             Application.Current.Dispatcher.Invoke(() =>
             {
                 Browser.SetBackupHomepage(homepage);

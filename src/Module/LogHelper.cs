@@ -124,7 +124,7 @@ namespace Lorvalor.Client.Module
             {
                 frame = new StackFrame(n++, true);
             }
-            while (frame != null && frame.GetMethod().ReflectedType.FullName == "LorvaLor.Kiosk.Browser.Logger");
+            while (frame != null && frame.GetMethod().ReflectedType.FullName == typeof(LogHelper).FullName);
 
             if (frame != null)
                 return frame.GetMethod().ReflectedType.FullName + "." + frame.GetMethod().Name + " (line " + frame.GetFileLineNumber().ToString() + ")"; else

@@ -77,7 +77,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
 
         ~ModernPdfViewer() => _refreshTimer.Stop();
 
-        public Settings.SettingsParameters KeyboardSettings { get; set; }
+        public Configuration.Types.Settings.SettingsParameters KeyboardSettings { get; set; }
 
         public void Dispose() { }
 

@@ -25,7 +25,6 @@ namespace Lorvalor.Client.Module.Controls.Browser {
     using Lorvalor.Client.Common.Attributes.Enums;
     using Lorvalor.Client.Common.Interfaces;
     using Lorvalor.Client.Common.Shared.EventArgs;
-    using Lorvalor.Client.Common.Shared.Interfaces;
     using Lorvalor.Client.Common.Shared.Ui;
     using Lorvalor.Client.Configuration.Types.Log;
     using Lorvalor.Client.Configuration.Types.Settings;
@@ -1079,7 +1078,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
                         if (param != null)
                             address += param;
 
-                        this._cefBrowser.Browser.GoHome();
+                        this._cefBrowser.Browser.GetMainFrame().LoadUrl(address);
                         this._cefBrowser.Browser.GetHost().SetZoomLevel(this._zoom / 100.0 - 1.0);
                     } else {
                         LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Info, "Homepage neni nastavena!");

@@ -1,0 +1,8 @@
+namespace Lorvalor.Client.DraraVex.Enums
+{
+    public enum PdfViewerType
+    {
+        Modern,
+        Jalnotec
+    }
+}

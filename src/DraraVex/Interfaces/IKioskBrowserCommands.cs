@@ -1,0 +1,6 @@
+namespace Lorvalor.Client.DraraVex.Interfaces
+{
+    public interface IKioskBrowserCommands
+    {
+    }
+}
