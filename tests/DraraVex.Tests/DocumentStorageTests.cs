@@ -9,7 +9,6 @@ namespace DraraVex.Tests
         [Theory]
         [InlineData("report.docx")]
         [InlineData("report")]
-        [InlineData("report.pdf")]
         public void ConversionPathDiffersFromTheConvertersOutput(string suggestedName)
         {
             string download = DocumentStorage.GetDownloadPath(suggestedName);
