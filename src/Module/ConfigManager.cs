@@ -12,7 +12,7 @@ namespace Lorvalor.Client.Module
 {
     public static class ConfigManager
     {
-        private const string FileName = "config.xml";
+        private const string FILE_NAME = "config.xml";
 
         public static ModuleConfig Cfg { get; private set; } = new ModuleConfig();
 
@@ -23,7 +23,7 @@ namespace Lorvalor.Client.Module
 
         public static void LoadFromFolder(string folder)
         {
-            var file = Path.Combine(folder, FileName);
+            var file = Path.Combine(folder, FILE_NAME);
             if (!File.Exists(file)) return;
             try
             {

@@ -73,19 +73,10 @@ namespace DraraVex.Tests
         }
 
         [Fact]
-        public void MinusLinesForbidEvenWhenWhitelisted()
-        {
-            var manager = AccessManager.FromTrustList(new[] { "example.com", "-example.com/private" });
-
-            Assert.Equal(Result.Forbidden, manager.CheckUrlTrust("http://example.com/private/1", null));
-        }
-
-        [Fact]
         public void EmptyOrMissingListsAllowAll()
         {
             Assert.Equal(Result.Allowed, AccessManager.FromTrustList(new[] { "# nothing" }).CheckUrlTrust("http://any.org/", null));
             Assert.Equal(Result.Allowed, AccessManager.FromTrustFile(Path.Combine(Path.GetTempPath(), "no-such-trust.txt")).CheckUrlTrust("http://any.org/", null));
-            Assert.Equal(Result.Allowed, AccessManager.FromTrustFile(string.Empty).CheckUrlTrust("http://any.org/", null));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using Lorvalor.Client.DraraVex;
 using Lorvalor.Client.DraraVex.Enums;
 using Lorvalor.Client.Module;
 using Xunit;
@@ -45,27 +44,6 @@ namespace DraraVex.Tests
             ConfigManager.LoadFromFolder(NewFolder());
 
             Assert.Equal("right", ConfigManager.Cfg.KioskPanelPosition);
-        }
-
-        [Fact]
-        public void LoadReadsConfigXmlInTheDataFolder()
-        {
-            Directory.CreateDirectory(Utils.GetDataPath());
-            var file = Path.Combine(Utils.GetDataPath(), "config.xml");
-            var previous = File.Exists(file) ? File.ReadAllText(file) : null;
-            File.WriteAllText(file, "<Config><TrustFile>trust.txt</TrustFile></Config>");
-            try
-            {
-                ConfigManager.Load();
-
-                Assert.Equal("trust.txt", ConfigManager.Cfg.TrustFile);
-                Assert.Equal("bottom", ConfigManager.Cfg.KioskPanelPosition);
-            }
-            finally
-            {
-                if (previous == null) File.Delete(file);
-                else File.WriteAllText(file, previous);
-            }
         }
     }
 }

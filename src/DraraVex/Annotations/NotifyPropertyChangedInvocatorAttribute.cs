@@ -5,13 +5,5 @@ namespace Lorvalor.Client.DraraVex.Annotations
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
     {
-        public NotifyPropertyChangedInvocatorAttribute() { }
-
-        public NotifyPropertyChangedInvocatorAttribute(string parameterName)
-        {
-            ParameterName = parameterName;
-        }
-
-        public string ParameterName { get; }
     }
 }

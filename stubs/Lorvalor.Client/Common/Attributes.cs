@@ -17,22 +17,12 @@ namespace Lorvalor.Client.Common.Attributes
     public sealed class RevisedAttribute : Attribute
     {
         public RevisedAttribute(RevisionCondition condition, Author author, string date)
-            : this(condition, null, author, date)
         {
         }
 
         public RevisedAttribute(RevisionCondition condition, string note, Author author, string date)
         {
-            Condition = condition;
-            Note = note;
-            Author = author;
-            Date = date;
         }
-
-        public RevisionCondition Condition { get; }
-        public string Note { get; }
-        public Author Author { get; }
-        public string Date { get; }
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -40,9 +30,6 @@ namespace Lorvalor.Client.Common.Attributes
     {
         public ThreadSafetyAttribute(SafetyKind kind)
         {
-            Kind = kind;
         }
-
-        public SafetyKind Kind { get; }
     }
 }
