@@ -1,15 +1,15 @@
-// Stand-in for the MoonPdfLib PDF renderer: pages are not drawn, each shows as a blank sheet with its number.
+// Stand-in for the MoonPdfLib PDF renderer: PdfPig counts the pages and gives their sizes; pages are not drawn,
+// each shows as a blank sheet of its size with its number.
 namespace MoonPdfLib {
     using System;
-    using System.IO;
+    using System.Collections.Generic;
     using System.Linq;
-    using System.Text;
-    using System.Text.RegularExpressions;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using MoonPdfLib.MuPdf;
+    using UglyToad.PdfPig;
 
     public enum ViewType {
         SinglePage,
@@ -43,13 +43,14 @@ namespace MoonPdfLib {
     }
 
     public class MoonPdfPanel : UserControl {
-        private const double PageWidth = 595, PageHeight = 842, MinZoom = 0.15, MaxZoom = 6;
+        private const double PageWidth = 595, MinZoom = 0.15, MaxZoom = 6;
         private readonly ScrollViewer _scrollViewer = new ScrollViewer {
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto
         };
         private readonly StackPanel _rows = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center };
         private double[] _rowTops = new double[0];
+        private Size[] _pageSizes = new Size[0];
         private int _currentPage = 1;
         private Thickness _pageMargin = new Thickness(0, 2, 4, 2);
         private ViewType _viewType;
@@ -95,8 +96,9 @@ namespace MoonPdfLib {
         }
 
         public void OpenFile(string pdfFilename) {
-            var text = Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdfFilename));
-            TotalPages = Regex.Matches(text, @"/Type\s*/Page\b").Count;
+            using (var document = PdfDocument.Open(pdfFilename))
+                _pageSizes = document.GetPages().Select(page => new Size(page.Width, page.Height)).ToArray();
+            TotalPages = _pageSizes.Length;
             CurrentSource = new FileSource(pdfFilename);
             Content = _scrollViewer;
             _currentPage = 1;
@@ -127,7 +129,7 @@ namespace MoonPdfLib {
         public void ZoomToWidth() {
             var width = _scrollViewer.ViewportWidth > 0 ? _scrollViewer.ViewportWidth : ActualWidth;
             if (width > 0)
-                Zoom((width - PageMargin.Left - PageMargin.Right) / PageWidth);
+                Zoom((width - PageMargin.Left - PageMargin.Right) / _pageSizes.Select(size => size.Width).DefaultIfEmpty(PageWidth).Max());
         }
 
         private void Zoom(double zoom) {
@@ -139,18 +141,20 @@ namespace MoonPdfLib {
             _rows.Children.Clear();
             _rowTops = new double[0];
             if (CurrentSource == null) return;
-            var width = (int)Math.Round(PageWidth * CurrentZoom);
-            var height = (int)Math.Round(PageHeight * CurrentZoom);
-            var stride = (width + 7) / 8;
-            var sheet = BitmapSource.Create(width, height, 96, 96, PixelFormats.BlackWhite, null,
-                Enumerable.Repeat((byte)0xFF, stride * height).ToArray(), stride);
-            var bounds = Enumerable.Repeat(new PageRowBound(new Size(width, height),
-                PageMargin.Top + PageMargin.Bottom, PageMargin.Left + PageMargin.Right), TotalPages).ToArray();
+            var sizes = _pageSizes.Select(size => new Size(Math.Round(size.Width * CurrentZoom), Math.Round(size.Height * CurrentZoom))).ToArray();
+            var sheets = new Dictionary<Size, BitmapSource>();
+            foreach (var size in sizes.Distinct()) {
+                int width = (int)size.Width, height = (int)size.Height, stride = (width + 7) / 8;
+                sheets[size] = BitmapSource.Create(width, height, 96, 96, PixelFormats.BlackWhite, null,
+                    Enumerable.Repeat((byte)0xFF, stride * height).ToArray(), stride);
+            }
+            var bounds = sizes.Select(size => new PageRowBound(size,
+                PageMargin.Top + PageMargin.Bottom, PageMargin.Left + PageMargin.Right)).ToArray();
             bounds = UpdatePageRowBoundsDelegate?.Invoke(bounds, ViewType) ?? bounds;
             _rowTops = new double[TotalPages];
             double top = 0;
             for (var i = 0; i < TotalPages; i++) {
-                var page = new PdfImage { ImageSource = sheet };
+                var page = new PdfImage { ImageSource = sheets[sizes[i]] };
                 PageUpdateDelegate?.Invoke(page, i);
                 var bound = bounds[i];
                 var row = new StackPanel {

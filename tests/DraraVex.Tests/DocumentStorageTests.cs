@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Lorvalor.Client.DraraVex.Cef;
 using Xunit;
@@ -6,19 +7,19 @@ namespace DraraVex.Tests
 {
     public class DocumentStorageTests
     {
-        [Theory]
-        [InlineData("report.docx")]
-        [InlineData("report")]
-        public void ConversionPathDiffersFromTheConvertersOutput(string suggestedName)
+        [Fact]
+        public void ConversionsKeepApartFromDownloadsAndFromEachOther()
         {
-            string download = DocumentStorage.GetDownloadPath(suggestedName);
-            string conversion = DocumentStorage.GetPdfConversionPath(download);
+            string download = DocumentStorage.GetDownloadPath("report.pdf");
+            string conversion = DocumentStorage.GetPdfConversionPath(new Uri("http://localhost/a/report.docx"));
+            string otherConversion = DocumentStorage.GetPdfConversionPath(new Uri("http://localhost/b/report.docx"));
 
             // ModernPdfViewer.ConvertDocument lets the converter write <conversion folder>/<base name>.pdf, then moves it.
-            var converterOutput = Path.Combine(Path.GetDirectoryName(conversion), Path.GetFileNameWithoutExtension(download) + ".pdf");
+            var converterOutput = Path.Combine(Path.GetDirectoryName(conversion), "report.pdf");
 
-            Assert.Equal(DocumentStorage.Folder, Path.GetDirectoryName(download));
+            Assert.NotEqual(download, converterOutput);
             Assert.NotEqual(converterOutput, conversion);
+            Assert.NotEqual(conversion, otherConversion);
         }
     }
 }

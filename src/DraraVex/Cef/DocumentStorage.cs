@@ -1,4 +1,8 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Lorvalor.Client.Common.Types.Modern;
 using Lorvalor.Client.Configuration.Confman;
 using Lorvalor.Client.Configuration.Enums.Paths;
@@ -6,7 +10,7 @@ using Lorvalor.Client.Configuration.Enums.Paths;
 namespace Lorvalor.Client.DraraVex.Cef
 {
     /// <summary>
-    /// Where downloaded documents and their PDF conversions are kept.
+    /// Where downloaded documents and, in a folder of their own, their PDF conversions are kept.
     /// </summary>
     internal static class DocumentStorage
     {
@@ -20,18 +24,26 @@ namespace Lorvalor.Client.DraraVex.Cef
             }
         }
 
+        internal static string ConversionFolder =>
+            Directory.CreateDirectory(PathDirectory.GetFolderPath(KnownFolder.DownloadPath, "conversions")).FullName;
+
         internal static FilePath GetDownloadPath(string suggestedName)
         {
             return Path.Combine(Folder, Path.GetFileName(suggestedName));
         }
 
         /// <summary>
-        /// The converter first writes &lt;folder&gt;/&lt;base name&gt;.pdf; the conversion is then moved here,
-        /// to a name that keeps the whole file name and so never meets the converter's output.
+        /// The converter first writes &lt;conversion folder&gt;/&lt;base name&gt;.pdf, away from the downloads; the
+        /// conversion is then moved here, to a name made of the SHA-1 of its source url, so the same url
+        /// reuses its conversion and another url with the same file name gets its own.
         /// </summary>
-        internal static FilePath GetPdfConversionPath(string documentPath)
+        internal static FilePath GetPdfConversionPath(Uri source)
         {
-            return Path.Combine(Folder, Path.GetFileName(documentPath) + ".converted.pdf");
+            using (var sha1 = SHA1.Create())
+            {
+                var hash = sha1.ComputeHash(Encoding.UTF8.GetBytes(source.AbsoluteUri));
+                return Path.Combine(ConversionFolder, string.Concat(hash.Select(b => b.ToString("x2"))) + ".pdf");
+            }
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Lorvalor.Client.DraraVex.Cef
                         IsLocal = true,
                         Source = source,
                         DownloadFilePath = source.LocalPath,
-                        PdfConversionFilename = DocumentStorage.GetPdfConversionPath(source.LocalPath)
+                        PdfConversionFilename = DocumentStorage.GetPdfConversionPath(source)
                     });
                     return;
                 }
@@ -127,7 +127,7 @@ namespace Lorvalor.Client.DraraVex.Cef
                     IsLocal = false,
                     Source = new Uri(downloadItem.Url),
                     DownloadFilePath = downloadItem.FullPath,
-                    PdfConversionFilename = DocumentStorage.GetPdfConversionPath(downloadItem.FullPath)
+                    PdfConversionFilename = DocumentStorage.GetPdfConversionPath(new Uri(downloadItem.Url))
                 });
             }
         }
