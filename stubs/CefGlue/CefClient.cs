@@ -20,12 +20,7 @@ namespace Xilium.CefGlue {
         protected virtual void OnAfterCreated(CefBrowser browser) {
         }
 
-        protected virtual void OnBeforeClose(CefBrowser browser) {
-        }
-
         internal void AfterCreated(CefBrowser browser) => OnAfterCreated(browser);
-
-        internal void BeforeClose(CefBrowser browser) => OnBeforeClose(browser);
     }
 
     public abstract class CefRequestHandler {
@@ -49,23 +44,15 @@ namespace Xilium.CefGlue {
     }
 
     public sealed class CefDownloadItem {
-        internal CefDownloadItem(string url, string suggestedFileName) {
+        internal CefDownloadItem(string url) {
             Url = url;
-            OriginalUrl = url;
-            SuggestedFileName = suggestedFileName;
         }
 
         public bool IsComplete { get; internal set; }
 
-        public bool IsCanceled { get; internal set; }
-
         public string FullPath { get; internal set; } = "";
 
         public string Url { get; }
-
-        public string OriginalUrl { get; }
-
-        public string SuggestedFileName { get; }
     }
 
     public sealed class CefBeforeDownloadCallback {

@@ -29,6 +29,21 @@ namespace Lorvalor.Client.DraraVex.Cef
             return new KioskWebClient(this);
         }
 
+        /// <summary>
+        /// A popup is kept for <see cref="ClosePopups"/>; the main browser goes to the control.
+        /// </summary>
+        protected override void OnBrowserAfterCreated(CefBrowser browser)
+        {
+            if (!browser.IsPopup)
+            {
+                base.OnBrowserAfterCreated(browser);
+                return;
+            }
+
+            lock (_popups)
+                _popups.Add(browser);
+        }
+
         internal void ClosePopups()
         {
             CefBrowser[] popups;
@@ -58,20 +73,16 @@ namespace Lorvalor.Client.DraraVex.Cef
         {
             private readonly CefRequestHandler _requestHandler;
             private readonly CefDownloadHandler _downloadHandler;
-            private readonly CefLifeSpanHandler _lifeSpanHandler;
 
             public KioskWebClient(KioskCefWebBrowser core) : base(core)
             {
                 _requestHandler = new RequestHandler(core);
                 _downloadHandler = new DownloadHandler(core);
-                _lifeSpanHandler = new LifeSpanHandler(core);
             }
 
             protected override CefRequestHandler GetRequestHandler() => _requestHandler;
 
             protected override CefDownloadHandler GetDownloadHandler() => _downloadHandler;
-
-            protected override CefLifeSpanHandler GetLifeSpanHandler() => _lifeSpanHandler;
         }
 
         private class RequestHandler : CefRequestHandler
@@ -129,31 +140,6 @@ namespace Lorvalor.Client.DraraVex.Cef
                     DownloadFilePath = downloadItem.FullPath,
                     PdfConversionFilename = DocumentStorage.GetPdfConversionPath(downloadItem.FullPath)
                 });
-            }
-        }
-
-        private class LifeSpanHandler : CefLifeSpanHandler
-        {
-            private readonly KioskCefWebBrowser _core;
-
-            public LifeSpanHandler(KioskCefWebBrowser core)
-            {
-                _core = core;
-            }
-
-            protected override void OnAfterCreated(CefBrowser browser)
-            {
-                if (!browser.IsPopup)
-                    return;
-
-                lock (_core._popups)
-                    _core._popups.Add(browser);
-            }
-
-            protected override void OnBeforeClose(CefBrowser browser)
-            {
-                lock (_core._popups)
-                    _core._popups.Remove(browser);
             }
         }
     }

@@ -23,18 +23,21 @@ namespace Xilium.CefGlue.WindowsForms {
         protected override void OnHandleCreated(EventArgs e) {
             base.OnHandleCreated(e);
             if (Browser != null) return;
-            Browser = new CefBrowser(this, CreateWebClient());
-            Browser.Created();
+            var browser = new CefBrowser(this, CreateWebClient());
+            browser.Created();
             if (!string.IsNullOrEmpty(StartUrl))
-                Browser.GetMainFrame().LoadUrl(StartUrl);
+                browser.GetMainFrame().LoadUrl(StartUrl);
         }
 
+        // The web client's life-span handler reports each browser it creates here.
+        protected internal virtual void OnBrowserAfterCreated(CefBrowser browser) {
+            Browser = browser;
+        }
+
+        // Browser work and its events reach the control later, through its message loop, as CEF's do.
         internal void Post(Action action) {
-            if (IsDisposed) return;
-            if (IsHandleCreated && InvokeRequired)
+            if (!IsDisposed && IsHandleCreated)
                 BeginInvoke(action);
-            else
-                action();
         }
 
         internal void OnLoadStarted(LoadStartEventArgs e) => LoadStarted?.Invoke(this, e);
@@ -47,27 +50,33 @@ namespace Xilium.CefGlue.WindowsForms {
     }
 
     public class CefWebClient : CefClient {
+        private readonly CefLifeSpanHandler _lifeSpanHandler;
+
         public CefWebClient(CefWebBrowser core) {
-            Core = core;
+            _lifeSpanHandler = new WebLifeSpanHandler(core);
         }
 
-        protected CefWebBrowser Core { get; }
+        protected override CefLifeSpanHandler GetLifeSpanHandler() => _lifeSpanHandler;
+
+        private sealed class WebLifeSpanHandler : CefLifeSpanHandler {
+            private readonly CefWebBrowser _core;
+
+            public WebLifeSpanHandler(CefWebBrowser core) {
+                _core = core;
+            }
+
+            protected override void OnAfterCreated(CefBrowser browser) => _core.OnBrowserAfterCreated(browser);
+        }
     }
 
     public sealed class BeforePopupEventArgs : EventArgs {
-        public BeforePopupEventArgs(CefFrame frame, string targetUrl, string targetFrameName, CefPopupFeatures popupFeatures, CefWindowInfo windowInfo) {
-            Frame = frame;
+        public BeforePopupEventArgs(string targetUrl, CefPopupFeatures popupFeatures, CefWindowInfo windowInfo) {
             TargetUrl = targetUrl;
-            TargetFrameName = targetFrameName;
             PopupFeatures = popupFeatures;
             WindowInfo = windowInfo;
         }
 
-        public CefFrame Frame { get; }
-
         public string TargetUrl { get; }
-
-        public string TargetFrameName { get; }
 
         public CefPopupFeatures PopupFeatures { get; }
 
@@ -96,12 +105,9 @@ namespace Xilium.CefGlue.WindowsForms {
     }
 
     public sealed class AddressChangedEventArgs : EventArgs {
-        public AddressChangedEventArgs(CefFrame frame, string address) {
-            Frame = frame;
+        public AddressChangedEventArgs(string address) {
             Address = address;
         }
-
-        public CefFrame Frame { get; }
 
         public string Address { get; }
     }
