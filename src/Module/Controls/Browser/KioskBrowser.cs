@@ -75,6 +75,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
         private IPdfViewer _pdfViewer;
         private TextBox _findBox;
         private bool _findIsRunning;
+        private bool _goingBack;
 
         /// <summary>
         /// Current mode of the Kiosk browser (PDF, Cef)
@@ -491,6 +492,14 @@ namespace Lorvalor.Client.Module.Controls.Browser {
             Console.WriteLine(e.Address);
 
             LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Debug, $"Address changed -> {e.Address}");
+
+            // a back navigation that lands on about:blank goes back once more
+            if (this._goingBack) {
+                this._goingBack = false;
+                if (e.Address.ToLower().Equals("about:blank")) {
+                    this.GoBackCommandExecute(string.Empty);
+                }
+            }
 
             if (this._historyManager != null) {
                 this._historyManager.OnNavigateNext();
@@ -1012,11 +1021,8 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
                         if (this._cefBrowser.Browser.CanGoBack) {
                             this.WhatIsDisplayed = DisplayedItem.CefBrowser;
+                            this._goingBack = true;
                             this._cefBrowser.Browser.GoBack();
-                            if (this._cefBrowser.Browser.GetMainFrame() != null
-                                && this._cefBrowser.Browser.GetMainFrame().Url.ToLower().Equals("about:blank")) {
-                                this.GoBackCommandExecute(string.Empty);
-                            }
                         }
                     }
                 }
