@@ -55,6 +55,10 @@ namespace Lorvalor.Client.Module
             {
                 currentApplicationDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(System.Windows.Input.CommandManager.InvalidateRequerySuggested));
             }
+            else
+            {
+                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+            }
         }
 
         public void LoadPdf(DownloadItemMetadata downloadItem)

@@ -43,6 +43,7 @@ namespace Lorvalor.Client.Module
         private readonly Subject<StateChange> _stateChangeSubj;
         private IDisposable _systemIdleEventDisp;
         private IDisposable _barcodeKioskIdEventDisp;
+        private IDisposable _internalsChangeEventDisp;
         private SlimSystemIdleChecker _systemIdleChecker;
 
         private static bool _themeLoaded = false;
@@ -214,6 +215,7 @@ namespace Lorvalor.Client.Module
 		public void Unload()
 		{
             PlayLengthHandler?.Unload();
+            _internalsChangeEventDisp?.Dispose();
 			
 			Application.Current.Dispatcher.Invoke(new Action(() =>
 			{
@@ -264,6 +266,7 @@ namespace Lorvalor.Client.Module
 
 		private void Start(PlayLength length)
 		{
+			PlayLengthHandler?.Unload();
 			PlayLengthHandler = new PlayLengthHandler(length, Logger);
             PlayLengthHandler.EndedObs().Subscribe(v => { _playingEndedSubj.OnNext(v); });
 			PlayLengthHandler.Start(Observable.Empty<Unit>(Unit.Default));
@@ -321,7 +324,8 @@ namespace Lorvalor.Client.Module
 				var subscribingModule = new SubscribingModules(Publishers.Module, publisherNames);
 
 
-				EventBus.Instance.SubscribeToEvent<ModuleChangeInternalsEvent>(subscribingModule, item =>
+				_internalsChangeEventDisp?.Dispose();
+				_internalsChangeEventDisp = EventBus.Instance.SubscribeToEvent<ModuleChangeInternalsEvent>(subscribingModule, item =>
 				{
 					if (item.Data != null && item.Data.ContainsKey("url"))
 					{
@@ -336,6 +340,9 @@ namespace Lorvalor.Client.Module
 
         private void SetupSystemIdleChecker(int interval)
         {
+            if (_systemIdleChecker != null)
+                _systemIdleChecker.GotIdle -= SystemIdleCheckerOnGotIdle;
+            _systemIdleChecker?.Dispose();
             _systemIdleChecker = new SlimSystemIdleChecker(TimeSpan.FromSeconds(interval));
             _systemIdleChecker.GotIdle += SystemIdleCheckerOnGotIdle;
         }

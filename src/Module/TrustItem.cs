@@ -10,7 +10,7 @@ namespace Lorvalor.Client.Module
     {
         #region Regex evidences
         private const string R_ANYTHING_BUT_SLASH = @"[^\/?#]+";     // . and * are extended with escapes automatically
-        private const string R_SCHEME = @"[a-z0-9+\-.]{2,}:\/*";
+        private const string R_SCHEME = @"[a-z0-9+\-.]{2,}:(?!\d+([\/?#]|$))\/*";    // a host followed by a port is no scheme
         private const string R_ANY_SUBDOMAIN = @"[^\/]+\.";
         private const string R_ANY_SUBDOMAIN_OR_NONE = @"([^\/?#@]+\.)?";
         private const string R_DOMAIN = @"[a-z0-9-]+";
@@ -18,7 +18,7 @@ namespace Lorvalor.Client.Module
         private const string R_DOMAIN_WITH_TLD = R_DOMAIN + @"\." + R_TLD;
         private const string R_LOCAL_FILE = @"(file:\/{3})?[a-z]:";  //also absolute path
         private const string R_STARTS_WITH = @"^";
-        private const string R_HOST_END = @"(?=[\/:?#]|$)";
+        private const string R_HOST_END = @"(?=(:\d*)?([\/?#]|$))";       // a colon ends the host only before a port
 
         #endregion
         

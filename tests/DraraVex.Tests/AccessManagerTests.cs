@@ -42,6 +42,16 @@ namespace DraraVex.Tests
             Assert.Equal(Result.Allowed, manager.CheckUrlTrust("https://www.example.com/page", null));
             Assert.Equal(Result.NotAllowed, manager.CheckUrlTrust("https://example.com.evil.org/", null));
             Assert.Equal(Result.NotAllowed, manager.CheckUrlTrust("https://evil.org/?example.com", null));
+            Assert.Equal(Result.NotAllowed, manager.CheckUrlTrust("https://example.com:guest@other.org/", null));
+        }
+
+        [Fact]
+        public void HostAndPortMaskMatchesThatPort()
+        {
+            var manager = AccessManager.FromTrustList(new[] { "example.com:8080" });
+
+            Assert.Equal(Result.Allowed, manager.CheckUrlTrust("http://example.com:8080/app", null));
+            Assert.Equal(Result.NotAllowed, manager.CheckUrlTrust("http://example.com/app", null));
         }
 
         [Fact]

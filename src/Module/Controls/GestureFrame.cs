@@ -118,11 +118,11 @@ namespace Lorvalor.Client.Module.Controls
 
         protected override Size MeasureOverride(Size constraint)
         {
-            bool canZoomIn = true;
+            bool canZoomOut = true;
                 // The frame's own constraint is passed as both container size and frame size, so
                 // each ratio in the coercion equals the current scale factor.
-                _scaleFactor = CoerceScaleTransformElement(this._scaleFactor, constraint, constraint, this.Fill, out canZoomIn);
-                this.CanZoomIn = canZoomIn;
+                _scaleFactor = CoerceScaleTransformElement(this._scaleFactor, constraint, constraint, this.Fill, out canZoomOut);
+                this.CanZoomOut = canZoomOut;
             var layoutTransform = (ScaleTransform)_scaleBorder.LayoutTransform;
             layoutTransform.ScaleX = _scaleFactor;
             layoutTransform.ScaleY = _scaleFactor;
@@ -173,7 +173,7 @@ namespace Lorvalor.Client.Module.Controls
                 if (_fill == value)
                     return;
                 _fill = value;
-                InvalidateArrange();
+                InvalidateMeasure();
             }
         }
 
@@ -302,14 +302,15 @@ namespace Lorvalor.Client.Module.Controls
 
         /// <summary>
         /// With None the factor is only floored. Otherwise the smaller of the two ratios decides,
-        /// or the larger one for UniformToFill. At 1 or above the factor is kept; below 1 it is
-        /// multiplied by the inverse ratio and CanZoomIn is cleared. For example, with equal sizes
+        /// or the larger one for UniformToFill. At 1 or above, or with no ratio for a zero or
+        /// infinite size, the factor is kept; below 1 it is multiplied by the inverse ratio and
+        /// CanZoomOut is cleared. For example, with equal sizes
         /// a factor of 0.75 gives a ratio of 0.75, is multiplied by 1/0.75 and comes back to 1
         /// before flooring.
         /// </summary>
-        private static double CoerceScaleTransformElement(double givenScaleFactor, Size containerSize, Size frameSize, ScaleLimit fill, out bool canZoomIn)
+        private static double CoerceScaleTransformElement(double givenScaleFactor, Size containerSize, Size frameSize, ScaleLimit fill, out bool canZoomOut)
         {
-            canZoomIn = true;
+            canZoomOut = true;
             if (fill == ScaleLimit.None)
                 return FloorWell(givenScaleFactor);
 
@@ -319,13 +320,13 @@ namespace Lorvalor.Client.Module.Controls
             double boundedScaleFactor = Math.Min(xFactor, yFactor);
             if (fill == ScaleLimit.UniformToFill)
                 boundedScaleFactor = Math.Max(xFactor, yFactor);
-            if (boundedScaleFactor >= 1)
+            if (double.IsNaN(boundedScaleFactor) || boundedScaleFactor >= 1)
                 return FloorWell(givenScaleFactor);
 
             //produce scaleFactor which will result in scaling equalt to 1
             double calculatedScaleFactor = 1 / boundedScaleFactor;
             givenScaleFactor = givenScaleFactor * calculatedScaleFactor;
-            canZoomIn = false;
+            canZoomOut = false;
             return FloorWell(givenScaleFactor);
         }
         private static double FloorWell(double num)

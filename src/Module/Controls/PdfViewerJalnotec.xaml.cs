@@ -295,7 +295,7 @@ namespace Lorvalor.Client.Module.Controls
                 }
 
                 var uri = new Uri(PathDirectory.GetFolderPath(KnownFolder.DownloadPath, "viewerDocuments\\" + nameOfFile));
-                if (!File.Exists(uri.AbsolutePath))
+                if (!File.Exists(uri.LocalPath))
                 {
                     FileDownloader downloader = new FileDownloader(GlobalSettings.Instance.Cookies, LogHelper.Log);
                     string url = documentUri.ToString();
@@ -360,6 +360,7 @@ namespace Lorvalor.Client.Module.Controls
                             pdfViewer.Opacity = 0;
                             // Subscribes before OpenFile so the handler is already attached when
                             // the document finishes loading.
+                            pdfViewer.PdfLoaded -= pdfViewer_PdfLoaded;
                             pdfViewer.PdfLoaded += pdfViewer_PdfLoaded;
                             pdfViewer.OpenFile(fileUri.LocalPath);
                             pdfViewer.PageMargin = new System.Windows.Thickness(0);
@@ -373,7 +374,7 @@ namespace Lorvalor.Client.Module.Controls
                         {
                             if (LogHelper.Log != null)
                             {
-                                LogHelper.Log.LogClientMsg(this, Configuration.Types.Log.LogCriteria.Type.Error, string.Format("Soubor \"{0}\" nebyl nalezen", fileUri.LocalPath));
+                                LogHelper.Log.LogClientMsg(this, Configuration.Types.Log.LogCriteria.Type.Error, string.Format("Soubor \"{0}\" nebyl nalezen", fileUri?.LocalPath ?? documentUri.ToString()));
                             }
                         }
                     }

@@ -88,6 +88,12 @@ namespace Lorvalor.Client.Modules.Events.Events
 
     public class ShowTabsEvent
     {
+        public ShowTabsEvent(bool show)
+        {
+            Show = show;
+        }
+
+        public bool Show { get; }
     }
 
     public class KioskLoadingStateChanged

@@ -63,6 +63,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
         private bool _zoomItemsVisible;
         private readonly IFeature[] _activeFeatures;
         private IDisposable _cefBeforeBrowserEventDisp;
+        private IDisposable _refreshKioskPageEventDisp;
         private readonly string _pdfFileTitle = string.Empty;
         private bool _firstPrinting;
         private IDisposable activeContentDisposable;
@@ -197,7 +198,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
                         // Capture the screenshot
                         using (var bitmap = new Bitmap(width, height, PixelFormat.Format32bppRgb)) {
-                            var g = Graphics.FromImage(bitmap);
+                            using var g = Graphics.FromImage(bitmap);
 
                             var rectangle = this._cefBrowser.RectangleToScreen(this._cefBrowser.ClientRectangle);
                             g.CopyFromScreen(rectangle.X, rectangle.Y, 0, 0, rectangle.Size, CopyPixelOperation.SourceCopy);
@@ -296,7 +297,8 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
             this._backupAdresses = ConfigManager.Cfg.BackupHomePage.Split(',').ToList();
 
-            EventBus.Instance.SubscribeToEvent<RefreshKioskPageEvent>(SubscribingModules.All, _ => {
+            this._refreshKioskPageEventDisp?.Dispose();
+            this._refreshKioskPageEventDisp = EventBus.Instance.SubscribeToEvent<RefreshKioskPageEvent>(SubscribingModules.All, _ => {
                 LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Debug, "RefreshKioskPageEvent triggered");
                 this.GoHomeCommandExecute(string.Empty);
             });
@@ -387,6 +389,8 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
             this.ReleaseOldBrowser();
             this.activeContentDisposable?.Dispose();
+            this._refreshKioskPageEventDisp?.Dispose();
+            Helper.Instance.LanguageChanged -= this.LanguageChanged;
 
             if (this._cefBrowserHost != null)
                 this._cefBrowserHost.Content = null;
@@ -511,10 +515,14 @@ namespace Lorvalor.Client.Module.Controls.Browser {
             VirtualKeyboardManager.Instance.HideKeyboard();
 
             if (ConfigManager.Cfg.TabBarNonHomepageHiding) {
-                new Uri(this._homepageAddress);
+                try {
+                    var homepageUri = new Uri(this._homepageAddress);
 
-                EventBus.Instance.SendEvent("a", "a", "a",
-                    new Modules.Events.Events.ShowTabsEvent());
+                    EventBus.Instance.SendEvent("a", "a", "a",
+                        new Modules.Events.Events.ShowTabsEvent(e.Address.Contains(homepageUri.AbsoluteUri)));
+                } catch (Exception ex) {
+                    LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Info, ex);
+                }
             }
 
             if (ConfigManager.Cfg.AddressBarNonHomepageHiding) {
@@ -960,7 +968,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
         }
 
         public bool FindCommandCanExecute(object parameter) {
-            return this.WhatIsDisplayed == DisplayedItem.PdfDocument && this.FindItemsVisible;
+            return this.WhatIsDisplayed == DisplayedItem.PdfDocument;
         }
 
         public void FindCommandExecute(object parameter) {
@@ -1374,7 +1382,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
                 this._pdfViewer.ZoomIn();
 
             if (this.WhatIsDisplayed != DisplayedItem.CefBrowser) return;
-            if (this._zoom > 300) return; //300%
+            if (this._zoom + 25 > 300) return; //300%
             this._zoom += 25;
             this._cefBrowser?.Browser?.GetHost()?.SetZoomLevel(this._zoom / 100.0 - 1.0);
         }
@@ -1400,7 +1408,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
                 this._pdfViewer.ZoomOut();
 
             if (this.WhatIsDisplayed != DisplayedItem.CefBrowser) return;
-            if (this._zoom < 10) return; //10%
+            if (this._zoom - 25 < 10) return; //10%
             this._zoom -= 25;
             this._cefBrowser?.Browser?.GetHost()?.SetZoomLevel(this._zoom / 100.0 - 1.0);
         }
@@ -1696,6 +1704,6 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
         internal void RefreshCloseButton() => this.OnPropertyChanged("TabCloseButtonVisibility");
 
-        internal void RefreshTabCloseButtonVisibility() => this.OnPropertyChanged("TabCloseButtonVisibiity");
+        internal void RefreshTabCloseButtonVisibility() => this.OnPropertyChanged("TabCloseButtonVisibility");
     }
 }
