@@ -79,7 +79,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
 
         public Configuration.Types.Settings.SettingsParameters KeyboardSettings { get; set; }
 
-        public void Dispose() { }
+        public void Dispose() => _refreshTimer.Stop();
 
         /// <summary>
         /// Local items are read from Source.LocalPath and downloaded items from DownloadFilePath,
@@ -111,10 +111,9 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                     {
                         RunConversion(downloadItem)
                             .ContinueWith(t => {
-                            // Any exception thrown inside the conversion ends here, including the
-                            // OperationCanceledException that ConvertDocument throws on cancel;
-                            // goBack leaves the viewer.
-                            if (t.IsFaulted) {
+                            // The OperationCanceledException that ConvertDocument throws on cancel
+                            // ends here; goBack leaves the viewer.
+                            if (t.IsFaulted && t.Exception.InnerException is OperationCanceledException) {
                                 LogHelper.Log.Debug(
                                     this,
                                     $"Převod dokumentu zrušen uživatelem '{downloadItem.PdfConversionFilename}'.");
@@ -123,16 +122,18 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                             }
                             // A true result means the converted file now sits at
                             // PdfConversionFilename.
-                            if (t.IsCompleted && t.Result) {
+                            if (!t.IsFaulted && t.Result) {
                                 Dispatcher.CheckedInvoke(() =>
                                     LoadPdf(downloadItem.PdfConversionFilename,
                                         downloadItem.DocumentMetadata));
                             }
                             else {
                                 // A false result covers a missing office suite, a nonzero exit
-                                // code, a missing output file and a failed move.
+                                // code, a missing output file and a failed move; any other
+                                // exception is logged with it.
                                 LogHelper.Log.Warning(
                                     this,
+                                    t.Exception,
                                     $"Příprava dokumentu se nezdařila '{downloadItem.PdfConversionFilename}'.");
 
                                 _browserController.ShowOkDialogOverlay(
@@ -259,8 +260,10 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
         [ThreadSafety(SafetyKind.WeakConfined)]
         private void LoadPdf(FilePath documentUri, Dictionary<string, string> documentMetadata) {
             if (!MoonPdfViewer.IsLoaded) {
-                MoonPdfViewer.Loaded += (s, e) =>
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, e) =>
                 {
+                    MoonPdfViewer.Loaded -= onLoaded;
                     Dispatcher.CheckedInvoke(() =>
                     {
                         LoadPdfInternal(documentUri);
@@ -268,6 +271,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                     });
                     
                 };
+                MoonPdfViewer.Loaded += onLoaded;
                 return;
             }
 
@@ -278,6 +282,8 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
         [ThreadSafety(SafetyKind.WeakConfined)]
         private void ShowMetadata(Dictionary<string, string> meta) {
             if (meta == null) {
+                MoonPdfViewer.UpdatePageRowBoundsDelegate = null;
+                MoonPdfViewer.PageUpdateDelegate = null;
                 return;
             }
 
@@ -338,8 +344,8 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
         private void LoadPdfInternal(FilePath documentUri) {
             try {
                 // Ignore errors if current document is already disposed
-                MoonPdfViewer.PdfLoaded +=
-                    (s, e) => MoonPdfViewer.ZoomToWidth();
+                MoonPdfViewer.PdfLoaded -= MoonPdfViewer_PdfLoaded;
+                MoonPdfViewer.PdfLoaded += MoonPdfViewer_PdfLoaded;
 
                 MoonPdfViewer.OpenFile(documentUri);
                 MoonPdfViewer.ViewType = ViewType.OneColumn;
@@ -351,6 +357,8 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                 LogHelper.Log.LogClientMsg(this, LogCriteria.Type.Error, e);
             }
         }
+
+        private void MoonPdfViewer_PdfLoaded(object sender, EventArgs e) => MoonPdfViewer.ZoomToWidth();
 
         /// <summary>
         /// Jumps ten pages back from the panel's current page, for example from 14 to 4; range
@@ -420,7 +428,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
             // SPECIAL_1 when it reaches SPECIAL_4, so it cycles while the process runs.
             progressController.PercentDone = PercentageConverter.SPECIAL_1;
 
-            var process = PdfUtils.StartConversion(source, sourceDirectory);
+            using var process = PdfUtils.StartConversion(source, sourceDirectory);
             if (process == null) {
                 return false;
             }

@@ -69,29 +69,29 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer
 
             var task = RunConversion(downloadItem, browserController);
             // A cancel throws OperationCanceledException inside the task, which was started
-            // without a token, so it ends Faulted. Any other exception lands in the same branch,
-            // which logs it as a user cancel and invokes the callback. A false result shows the
-            // "unable to prepare" dialog instead.
+            // without a token, so it ends Faulted; that branch logs a user cancel and invokes the
+            // callback. A false result or any other exception shows the "unable to prepare"
+            // dialog instead.
             task.ContinueWith(t =>
             {
-                if (t.IsFaulted == true)
+                if (t.IsFaulted == true && t.Exception.InnerException is OperationCanceledException)
                 {
                     LogHelper.Log.Debug(typeof(PdfConverter), $"Převod dokumentu zrušen uživatelem '{downloadItem.PdfConversionFilename}'.");
                     failedCallback?.Invoke();
                 }
-                else if (t.IsCompleted == true && t.Result == true)
+                else if (t.IsFaulted == false && t.Result == true)
                 {
                     LogHelper.Log.Info(typeof(PdfConverter), $"Příprava dokumentu se zdařila. '{downloadItem.PdfConversionFilename}'.");
                 }
                 else
                 {
-                    LogHelper.Log.Warning(typeof(PdfConverter), $"Příprava dokumentu se nezdařila '{downloadItem.PdfConversionFilename}'.");
+                    LogHelper.Log.Warning(typeof(PdfConverter), t.Exception, $"Příprava dokumentu se nezdařila '{downloadItem.PdfConversionFilename}'.");
                     browserController.ShowOkDialogOverlay(new UnableToPrepareFileDialog(), KioskBrowser.DisplayedItem.CefBrowser);
                 }
             });
-            // Blocks the calling thread until the conversion task ends; the continuation above
-            // runs separately.
-            task.Wait();
+            // Blocks the calling thread until the conversion task ends, faulted or not; the
+            // continuation above runs separately.
+            Task.WaitAny(task);
             return downloadItem.PdfConversionFilename;
         }
 
@@ -252,7 +252,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer
 
             // A null process means the converter could not be started, so there is nothing to wait
             // for.
-            var process = PdfUtils.StartConversion(source, dir);
+            using var process = PdfUtils.StartConversion(source, dir);
 
             if (process == null)
             {

@@ -391,6 +391,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
             this.activeContentDisposable?.Dispose();
             this._refreshKioskPageEventDisp?.Dispose();
             Helper.Instance.LanguageChanged -= this.LanguageChanged;
+            (this._pdfViewer as IDisposable)?.Dispose();
 
             if (this._cefBrowserHost != null)
                 this._cefBrowserHost.Content = null;
@@ -1488,6 +1489,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
 
             this.Dispatcher.CheckedInvoke(() => {
                 try {
+                    (this._pdfViewer as IDisposable)?.Dispose();
                     if (ConfigManager.Cfg.PdfViewer == PdfViewerType.Jalnotec)
                         this._pdfViewer = new PdfViewerJalnotec();
                     else
