@@ -305,16 +305,13 @@ namespace Lorvalor.Client.Module
 		private void SolveInnerSettings(MediaModuleSettings settings)
 		{
 			dynamic innerSettings = InnerSettingsParser.GetNodeValueAsDictionary(settings.InnerModuleSettings, "internalsChangeEvent");
-      
 
-            innerSettings.Equals(innerSettings);
-
-            bool innerSetting = false;
+            bool listenToEvents = false;
 			if ((bool)innerSettings.ContainsKey("listenToEvents"))
-				bool.TryParse(innerSettings["listenToEvents"], out innerSetting);			
+				bool.TryParse(innerSettings["listenToEvents"], out listenToEvents);			
 			
 
-			if (innerSetting && (bool)innerSettings.ContainsKey("sourceModuleType") && (bool)innerSettings.ContainsKey("sourceModuleId"))
+			if (listenToEvents && (bool)innerSettings.ContainsKey("sourceModuleType") && (bool)innerSettings.ContainsKey("sourceModuleId"))
 			{
 				var sourceType = innerSettings["sourceModuleType"];
 				var publisherNames = new System.Collections.Generic.Dictionary<string, PublisherNames>();
