@@ -476,7 +476,7 @@ namespace Lorvalor.Client.Module.Controls
         /// 50 units. Without a PDF, it seeds zoomLevel from the fit ratio if unset, reapplies the
         /// scale and scrolls the image down 54 units.
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void NextButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -513,10 +513,10 @@ namespace Lorvalor.Client.Module.Controls
         }
 
         /// <summary>
-        /// Previous button, the mirror of Button_Click: back one page or up 50 units for a PDF, and
+        /// Previous button, the mirror of NextButton_Click: back one page or up 50 units for a PDF, and
         /// up 54 units for an image.
         /// </summary>
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void PreviousButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -556,7 +556,7 @@ namespace Lorvalor.Client.Module.Controls
         /// First-page button: goes to the first PDF page, or to the top of the image when no PDF is
         /// open.
         /// </summary>
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void FirstButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -578,7 +578,7 @@ namespace Lorvalor.Client.Module.Controls
         /// <summary>
         /// Last-page button: goes to the last PDF page, or to the bottom of the image.
         /// </summary>
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void LastButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -607,12 +607,12 @@ namespace Lorvalor.Client.Module.Controls
         /// The zoom buttons use the same methods that external callers invoke, so both share one
         /// set of zoom limits.
         /// </summary>
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void ZoomInButton_Click(object sender, RoutedEventArgs e)
         {
             ZoomIn();
         }
 
-        private void Button_Click_5(object sender, RoutedEventArgs e)
+        private void ZoomOutButton_Click(object sender, RoutedEventArgs e)
         {
             ZoomOut();
         }
