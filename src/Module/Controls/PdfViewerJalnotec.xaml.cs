@@ -135,16 +135,15 @@ namespace Lorvalor.Client.Module.Controls
                         // 1600-pixel source gives 0.5.
                         if (zoomLevel == 0)
                         {
-                            Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width);
-                            zoomLevel = (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width;
+                            Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, imageViewer.ActualWidth / imageViewer.Source.Width);
+                            zoomLevel = imageViewer.ActualWidth / imageViewer.Source.Width;
                             imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                         }
                         // Adds 0.1 per press until the scale reaches 3; after that the same
                         // transform is reapplied unchanged.
                         zoomLevel += zoomLevel < 3 ? 0.1 : 0;
 
-                        ScaleTransform transform = new ScaleTransform(zoomLevel, zoomLevel);
-                        imageViewer.LayoutTransform = transform;
+                        imageViewer.LayoutTransform = new ScaleTransform(zoomLevel, zoomLevel);
                     }
                 }
             catch (Exception ex)
@@ -175,16 +174,15 @@ namespace Lorvalor.Client.Module.Controls
                     {
                         if (zoomLevel == 0)
                         {
-                            Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width);
-                            zoomLevel = (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width;
+                            Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, imageViewer.ActualWidth / imageViewer.Source.Width);
+                            zoomLevel = imageViewer.ActualWidth / imageViewer.Source.Width;
                             imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                         }
                         // Shrinks by 0.1 only while the scale is above 0.5, so repeated presses
                         // settle close to 0.5.
                         zoomLevel -= zoomLevel > 0.5 ? 0.1 : 0;
 
-                        ScaleTransform transform = new ScaleTransform(zoomLevel, zoomLevel);
-                        imageViewer.LayoutTransform = transform;
+                        imageViewer.LayoutTransform = new ScaleTransform(zoomLevel, zoomLevel);
                     }
             }
             catch(Exception ex)
@@ -272,8 +270,7 @@ namespace Lorvalor.Client.Module.Controls
             var sb = new StringBuilder();
             foreach (byte b in bytes)
             {
-                var hex = b.ToString("x2");
-                sb.Append(hex);
+                sb.Append(b.ToString("x2"));
             }
             return sb.ToString();
         }
@@ -417,7 +414,7 @@ namespace Lorvalor.Client.Module.Controls
                             // Width per unit of zoom after fitting; for example, ActualWidth 1080
                             // at CurrentZoom 1.2 gives 900, which ZoomIn then multiplies by 1.3
                             // per step.
-                            zoomWidth = (double)pdfViewer.ActualWidth / pdfViewer.CurrentZoom;
+                            zoomWidth = pdfViewer.ActualWidth / pdfViewer.CurrentZoom;
                             ScrollViewer viewer = GetScrollViewer(this.pdfViewer) as ScrollViewer;
                             if (viewer != null)
                             {
@@ -432,11 +429,11 @@ namespace Lorvalor.Client.Module.Controls
                                 // ZoomIn calls, 80 gives -2 and so 2 ZoomOut calls, and 105 gives
                                 // none.
                                 int size = (zoom - 100) / 10;
-                                bool minus = size > 0 ? true : false;
+                                bool zoomIn = size > 0;
                                 size = Math.Abs(size);
                                 for (int i = 0; i < size; i++)
                                 {
-                                    if (minus)
+                                    if (zoomIn)
                                     {
                                         pdfViewer.ZoomIn();
                                     }
@@ -496,13 +493,12 @@ namespace Lorvalor.Client.Module.Controls
                     imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                     if (zoomLevel == 0)
                     {
-                        Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width);
-                        zoomLevel = (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width;
+                        Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, imageViewer.ActualWidth / imageViewer.Source.Width);
+                        zoomLevel = imageViewer.ActualWidth / imageViewer.Source.Width;
                         imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                     }
 
-                    ScaleTransform transform = new ScaleTransform(zoomLevel, zoomLevel);
-                    imageViewer.LayoutTransform = transform;
+                    imageViewer.LayoutTransform = new ScaleTransform(zoomLevel, zoomLevel);
                     imageScroll.ScrollToVerticalOffset(imageScroll.ContentVerticalOffset + 54);
                 }
             }
@@ -536,13 +532,12 @@ namespace Lorvalor.Client.Module.Controls
                     imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                     if (zoomLevel == 0)
                     {
-                        Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width);
-                        zoomLevel = (double)imageViewer.ActualWidth / (double)imageViewer.Source.Width;
+                        Console.WriteLine("ActualWidth:{0} | SourceWidth:{1} | ZoomLevel:{2}", imageViewer.ActualWidth, imageViewer.Source.Width, imageViewer.ActualWidth / imageViewer.Source.Width);
+                        zoomLevel = imageViewer.ActualWidth / imageViewer.Source.Width;
                         imageScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                     }
 
-                    ScaleTransform transform = new ScaleTransform(zoomLevel, zoomLevel);
-                    imageViewer.LayoutTransform = transform;
+                    imageViewer.LayoutTransform = new ScaleTransform(zoomLevel, zoomLevel);
                     imageScroll.ScrollToVerticalOffset(imageScroll.ContentVerticalOffset - 54);
                 }
             }
