@@ -289,7 +289,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
 
             // One view model is built per document and shared by every header the page delegate
             // creates.
-            var dvhvm = DocumentViewerHeaderViewModel.FromMetadata(meta);
+            var headerViewModel = DocumentViewerHeaderViewModel.FromMetadata(meta);
 
             // Adds 20% of the first row's width to its height to make room for the header, for
             // example a 1000 by 1414 row becomes 1000 by 1614; the offsets and the other rows stay
@@ -327,7 +327,7 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                         Height = pdfPage.ImageSource.Width * 0.2,
                         Width = pdfPage.ImageSource.Width, 
                         Child = new DocumentViewerHeader {
-                            DataContext = dvhvm,
+                            DataContext = headerViewModel,
                             Width = 1080,
                             Height = 200
                         }
@@ -402,11 +402,11 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
 
             return Task.Factory.StartNew(() =>
             {
-                bool convSuccesful = ConvertDocument(source, destination, conversionProgressController);
-                if (convSuccesful) {
+                bool converted = ConvertDocument(source, destination, conversionProgressController);
+                if (converted) {
                     conversionProgressController.IsCompleted = true;
                 }
-                return convSuccesful;
+                return converted;
             });
         }
 
@@ -419,16 +419,16 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
         private bool ConvertDocument(FilePath source, FilePath destination,
             PdfConvertProgressController progressController)
         {
-            var sourceDirectory = Path.GetDirectoryName(destination);
+            var outputDirectory = Path.GetDirectoryName(destination);
             var resultPdfConversion = Path.Combine(
-                sourceDirectory,
+                outputDirectory,
                 Path.GetFileNameWithoutExtension(source) + ".pdf");
 
             // The progress value starts at SPECIAL_1; each poll lowers it by one and resets it to
             // SPECIAL_1 when it reaches SPECIAL_4, so it cycles while the process runs.
             progressController.PercentDone = PercentageConverter.SPECIAL_1;
 
-            using var process = PdfUtils.StartConversion(source, sourceDirectory);
+            using var process = PdfUtils.StartConversion(source, outputDirectory);
             if (process == null) {
                 return false;
             }
@@ -455,17 +455,14 @@ namespace Lorvalor.Client.DraraVex.Controls.PdfViewer {
                 return false;
             }
 
-            FilePath tempPdfConversionFile = resultPdfConversion;
-            FilePath finalPdfConversionFile = destination;
-
             // An existing destination is deleted first because File.Move does not overwrite; a
             // failure here is logged and reported as false.
             try {
-                if (File.Exists(finalPdfConversionFile)) {
-                    File.Delete(finalPdfConversionFile);
+                if (File.Exists(destination)) {
+                    File.Delete(destination);
                 }
 
-                File.Move(tempPdfConversionFile, finalPdfConversionFile);
+                File.Move(resultPdfConversion, destination);
                 return true;
             } catch (Exception x) {
                 LogHelper.Log.Warning(typeof(DocumentStorage), x);
