@@ -84,11 +84,11 @@ namespace Lorvalor.Client.DraraVex.Controls.Browser
         {
             foreach (var t in _commandAction)
             {
-                bool lastValue = t.CanExecute();
-                if (lastValue != t.LastValue)
+                bool canExecute = t.CanExecute();
+                if (canExecute != t.LastValue)
                 {
-                    EventBus.Instance.SendEvent(new KioskButtonChangedEvent(t.ButtonType, lastValue));
-                    t.LastValue = lastValue;
+                    EventBus.Instance.SendEvent(new KioskButtonChangedEvent(t.ButtonType, canExecute));
+                    t.LastValue = canExecute;
                 }
             }
         }

@@ -1250,7 +1250,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
             }
         }
 
-        public void MinimazeReset() {
+        public void MinimizeReset() {
             if (!this._miniMode)
                 return;
 
