@@ -250,12 +250,10 @@ namespace Lorvalor.Client.Module
         /// See List of supported cultures here: https://msdn.microsoft.com/en-us/library/ee825488(v=cs.20).aspx
         internal void SwitchLanguage(string languageName)
         {
-            KioskBrowser browser = Browser;
-
             try
             {
                 CultureInfo newCulture = CultureInfo.GetCultureInfo(languageName);
-                browser.SelectLanguageCommand.Execute(newCulture);
+                Browser.SelectLanguageCommand.Execute(newCulture);
             }
             catch (CultureNotFoundException)
             {

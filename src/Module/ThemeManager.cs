@@ -39,12 +39,7 @@ namespace Lorvalor.Client.Module
 
                 valueConvertersResourceDictionary = new ResourceDictionary();
                 valueConvertersResourceDictionary.Source = new Uri(uri);
-                var resourceDictionary = valueConvertersResourceDictionary;
-
-                if (resourceDictionary != null)
-                {
-                    Application.Current.Resources.MergedDictionaries.Add(resourceDictionary);
-                }
+                Application.Current.Resources.MergedDictionaries.Add(valueConvertersResourceDictionary);
             }
             catch (Exception ex)
             {
