@@ -57,7 +57,7 @@ namespace Lorvalor.Client.Module
             }
 
             // Check from the beginning, prefix with a carat
-            regexedMask = @"^" + regexedMask;
+            regexedMask = R_STARTS_WITH + regexedMask;
 
             // A mask that ends in its host name must match the whole host name
             if (!originalMask.EndsWith("*") && !MaskDescribesFileProtocol(originalMask) && MaskEndsInHost(originalMask))
@@ -76,28 +76,28 @@ namespace Lorvalor.Client.Module
 
         private static bool MaskStartsWithScheme(string originalMask)
         {
-            var regex = new Regex(@"^" + R_SCHEME, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            var regex = new Regex(R_STARTS_WITH + R_SCHEME, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             return regex.IsMatch(originalMask);
         }
 
         private bool MaskDescribesFileProtocol(string originalMask)
         {
-            var regex = new Regex(@"^" + R_LOCAL_FILE, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            var regex = new Regex(R_STARTS_WITH + R_LOCAL_FILE, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             return regex.IsMatch(originalMask);
         }
 
         private static bool MaskEndsInHost(string originalMask)
         {
-            var rest = Regex.Replace(originalMask, @"^" + R_SCHEME, string.Empty, RegexOptions.IgnoreCase);
+            var rest = Regex.Replace(originalMask, R_STARTS_WITH + R_SCHEME, string.Empty, RegexOptions.IgnoreCase);
 
             return rest.Length > 0 && rest.IndexOf('/') < 0;
         }
 
         private bool MaskStartsWithSubdomain(string originalMask)
         {
-            var regex = new Regex(@"^" + R_ANY_SUBDOMAIN + R_DOMAIN_WITH_TLD, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            var regex = new Regex(R_STARTS_WITH + R_ANY_SUBDOMAIN + R_DOMAIN_WITH_TLD, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             return regex.IsMatch(originalMask);
         }
