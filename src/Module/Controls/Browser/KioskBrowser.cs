@@ -646,7 +646,7 @@ namespace Lorvalor.Client.Module.Controls.Browser {
             CommandManager.InvalidateRequerySuggested();
 
             if (ConfigManager.Cfg.LoadingCircle) {
-                if (!e.Frame.Url.ToString().StartsWith("file:")) {
+                if (!e.Frame.Url.StartsWith("file:")) {
                     try {
                         Application.Current.Resources["PartnerLogoVisibility"] = Visibility.Hidden;
                         Application.Current.Resources["LoadingCircleVisibility"] = Visibility.Visible;
